@@ -37,7 +37,7 @@ namespace Game.GameLogic
         public Sound SoundBackground;
 
         // Objects
-        public GameLogic.Objects.Ground Ground;
+        public Objects.Ground Ground;
         public float LastPowerUpSpawnTime { get; set; }
         public float LastWeaponPowerUpSpawnTime { get; set; }
         private uint _BulletTime;
@@ -262,7 +262,7 @@ namespace Game.GameLogic
             Benchmarking.BeginPerformanceEvent("Resources.Update");
             // The list is copied first because callbacks may dispose objects, which then remove
             // their own entries from it.
-            foreach (var a in Game.Engine.Resources.Update.ToArray())
+            foreach (var a in Resources.Update.ToArray())
                 a(time, timeElapsed);
             Benchmarking.EndPerformanceEvent();
 
@@ -368,7 +368,7 @@ namespace Game.GameLogic
             // Commit runs after all updates so lights and other render data use the final state of
             // this frame.
             Benchmarking.BeginPerformanceEvent("Resources.Commit");
-            foreach (var a in Game.Engine.Resources.Commit.ToArray())
+            foreach (var a in Resources.Commit.ToArray())
                 a();
             Benchmarking.EndPerformanceEvent();
         }

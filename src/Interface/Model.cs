@@ -229,7 +229,7 @@ namespace Game.Interface
         /// </summary>
         public void Dispose()
         {
-            if (Engine.GameEngineWindow.Instance.InvokeRequired)
+            if (Engine.GameEngineWindow.Instance.InvokeRequired && Engine.GameEngineWindow.Instance.IsHandleCreated)
             {
                 Engine.GameEngineWindow.Instance.BeginInvoke(new Action(Dispose));
                 return;

@@ -3,7 +3,6 @@ using System.Windows.Forms;
 using Game.Engine;
 using Game.Math;
 using Game.Interface;
-using Game.Engine.Settings;
 
 namespace Game.Interface
 {

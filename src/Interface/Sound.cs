@@ -84,8 +84,8 @@ namespace Game.Interface
         public void Dispose()
         {
             // Finalizers run on the finalizer thread, so the release is posted to the window's UI
-            // thread and this call returns at once.
-            if (GameEngineWindow.Instance.InvokeRequired)
+            // thread and this call returns at once; once the window is gone it is released here.
+            if (GameEngineWindow.Instance.InvokeRequired && GameEngineWindow.Instance.IsHandleCreated)
             {
                 GameEngineWindow.Instance.BeginInvoke(new System.Action(this.Dispose));
                 return;

@@ -173,7 +173,7 @@ namespace Game.Interface
 		/// </summary>
 		public void Dispose()
 		{
-			if (GameEngineWindow.Instance.InvokeRequired)
+			if (GameEngineWindow.Instance.InvokeRequired && GameEngineWindow.Instance.IsHandleCreated)
 			{
 				GameEngineWindow.Instance.BeginInvoke(new Action(Dispose));
 				return;

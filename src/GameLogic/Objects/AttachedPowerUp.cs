@@ -1,8 +1,5 @@
 using Game.Math;
-using Game.GameLogic.Interface;
-using Game.Physics;
 using Game.Interface;
-using Game.Utils;
 using System.Drawing;
 using Game.Engine;
 using System.Xml.Serialization;

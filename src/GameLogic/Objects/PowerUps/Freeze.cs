@@ -1,11 +1,10 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using Game.Math;
 using Game.Interface;
 using Game.Engine;
 using System.Drawing;
-using Game.Interface.LowLevel;
-using Game.GameLogic.Sounds;
 using Game.GameLogic.Objects;
 
 namespace Game.GameLogic.Objects.PowerUps

@@ -1,11 +1,8 @@
 using System.Collections.Generic;
 using Game.Math;
-using Game.Interface.LowLevel;
 using Game.Interface;
 using Game.Engine;
 using System.Drawing;
-using Game.Engine.Settings;
-using Game.GameLogic.Sounds;
 
 namespace Game.GameLogic.Objects.Weapons
 {

@@ -2,10 +2,7 @@ using System.Collections.Generic;
 using Game.Math;
 using Game.Engine;
 using Game.Interface;
-using Game.Interface.LowLevel;
 using System.Drawing;
-using Game.Engine.Settings;
-using Game.GameLogic.Sounds;
 
 namespace Game.GameLogic.Objects.Weapons
 {
