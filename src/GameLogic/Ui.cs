@@ -119,7 +119,7 @@ namespace Game.GameLogic
                 IsRightAligned = true
             });
 
-            EventHandler GameEngineWindow_ClientSizeChanged = (s, e) =>
+            GameEngineWindow_ClientSizeChanged = (s, e) =>
                 {
                     var s2 = GameEngineWindow.Instance.ClientSize;
 
@@ -149,6 +149,8 @@ namespace Game.GameLogic
         {
             Dispose();
         }
+
+        EventHandler GameEngineWindow_ClientSizeChanged;
 
         /// <summary>
         /// Atlas pixel size used to normalise every texture rectangle, including the weapon
@@ -187,6 +189,8 @@ namespace Game.GameLogic
             // A second call returns early, which matters because both Dispose and the finalizer
             // can reach this.
             if (IsDisposed) return;
+
+            GameEngineWindow.Instance.SizeChanged -= GameEngineWindow_ClientSizeChanged;
 
             if (Splash != null)
             {
@@ -244,7 +248,7 @@ namespace Game.GameLogic
             // toggle changes it once and it is not reassigned every frame.
             if (string.IsNullOrEmpty(UiTexts[UiTextId.Help].Text) == GameEngineWindow.RenderHelp)
             {
-                UiTexts[UiTextId.Help].Text = GameEngineWindow.RenderHelp ? "For movement use WASD.\nShoot = MOUSECLICK (RIGHT)\nCamera Rotation = MOUSECLICK (LEFT)\nZoom = MOUSESCROLLING" : string.Empty;
+                UiTexts[UiTextId.Help].Text = GameEngineWindow.RenderHelp ? "For movement use WASD.\nShoot = MOUSECLICK (LEFT)\nCamera Rotation = MOUSEDRAG (RIGHT)\nZoom = MOUSESCROLLING (RIGHT HELD)" : string.Empty;
             }
         }
 
@@ -268,10 +272,13 @@ namespace Game.GameLogic
             public bool Updated { get { return _Updated; } private set { _Updated = value; } }
             public bool IsDisposed { get { return _IsDisposed; } private set { _IsDisposed = value; } }
             
+            EventHandler GameEngineWindow_ClientSizeChanged;
+
             public void Dispose()
             {
                 if (IsDisposed) return;
 
+                GameEngineWindow.Instance.SizeChanged -= GameEngineWindow_ClientSizeChanged;
                 UiText.Dispose();
                 UiText = null;
 
@@ -360,7 +367,7 @@ namespace Game.GameLogic
                 _Texts = new Dictionary<ulong,LogText>();
                 _Updated = true;
 
-                EventHandler GameEngineWindow_ClientSizeChanged = (s, e) =>
+                GameEngineWindow_ClientSizeChanged = (s, e) =>
                 {
                     // The log starts at y = 500 and its height is Height - 700. For example, a
                     // height of 1080 gives 380 px.
@@ -405,10 +412,13 @@ namespace Game.GameLogic
             bool _IsDisposed;
 
 
+            EventHandler GameEngineWindow_ClientSizeChanged;
+
             public void Dispose()
             {
                 if (IsDisposed) return;
 
+                GameEngineWindow.Instance.SizeChanged -= GameEngineWindow_ClientSizeChanged;
                 UiText.Dispose();
                 UiText = null;
 
@@ -464,7 +474,7 @@ namespace Game.GameLogic
             {
 
 
-                EventHandler GameEngineWindow_ClientSizeChanged = (s, e) =>
+                GameEngineWindow_ClientSizeChanged = (s, e) =>
                 {
                     UiText.Rectangle = new System.Drawing.Rectangle(Point.Empty, GameEngineWindow.Instance.ClientSize);
                     // The font is scaled from 150 at a client width of 1920. For example, width

@@ -37,7 +37,10 @@ namespace Game.GameLogic.Objects
         public static void Initialize(GameLogicState state)
         {
             // Commit runs with the shared Resources.Commit list and only reacts to the change
-            // flags.
+            // flags. A new game initializes again, so the earlier subscriptions go first.
+            Resources.Commit.Remove(PlayerViewingCamera.Commit);
+            Mouse.MouseMove -= Mouse_MouseMove;
+            Mouse.MouseWheel -= Mouse_MouseWheel;
             Resources.Commit.Add(new Action(PlayerViewingCamera.Commit));
             Mouse.MouseMove += new Action<Vector2, Vector2>(Mouse_MouseMove);
             Mouse.MouseWheel += new Action<float>(Mouse_MouseWheel);

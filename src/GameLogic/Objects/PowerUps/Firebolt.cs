@@ -75,7 +75,7 @@ namespace Game.GameLogic.Objects.PowerUps
 				int n = 15;
 				for (int i = 0; i < n; i++)
 				{
-					Matrix transform = Matrix.RotateY(360.0f / n * i);
+					Matrix transform = Matrix.RotateY(2 * (float)System.Math.PI / n * i);
 					bullets.Add(new BulletData
 					{
 						Speed = 25.0f,
