@@ -1,9 +1,12 @@
 using System;
+using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using Game.Engine;
 using Game.GameLogic;
+using Game.GameLogic.Objects;
 using Game.Input;
+using Game.Math;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -12,7 +15,8 @@ namespace Game.Tests
 {
     /// <summary>
     /// Runs the game as Program.Main joins it: the window, then frames of input, window messages
-    /// and GameLogic.Update, here with the frame times given instead of the clock's.
+    /// and GameLogic.Update, here with the frame times given instead of the clock's. Input goes
+    /// through the window's own handlers, as the window feeds it.
     /// </summary>
     sealed class GameRun : IDisposable
     {
@@ -23,6 +27,8 @@ namespace Game.Tests
         {
             Keyboard.State = new Keyboard.KeyboardState();
             Mouse.State = new Mouse.MouseButtonState();
+            PlayerViewingCamera.Rotation = new Vector2(0.5f, 0f);
+            PlayerViewingCamera.Offset = 20f;
             Time.Reset();
             Window = new GameEngineWindow();
             Window.Show();
@@ -31,6 +37,7 @@ namespace Game.Tests
         }
 
         public GameLogicState State { get { return GameLogic.GameLogic.State; } }
+        public Player Player { get { return State.Player; } }
 
         public void Frame(double elapsed = 1 / 30.0)
         {
@@ -42,18 +49,41 @@ namespace Game.Tests
 
         public void Run(double seconds, double elapsed = 1 / 30.0)
         {
-            for (double t = 0; t < seconds; t += elapsed)
+            for (int i = (int)System.Math.Round(seconds / elapsed); i > 0; i--)
                 Frame(elapsed);
         }
 
         /// <summary>
-        /// Runs frames until the first wave has spawned.
+        /// Runs frames until the next wave has spawned.
         /// </summary>
         public void StartWave()
         {
-            while (State.Enemys.Count == 0)
+            int wave = State.Wave;
+            while (State.Wave == wave)
                 Frame();
         }
+
+        public void ClearEnemies()
+        {
+            foreach (var e in State.Enemys.Values.ToArray())
+                e.Dispose();
+        }
+
+        /// <summary>
+        /// Puts an enemy into play the way a wave does.
+        /// </summary>
+        public Enemy AddEnemy(Vector3 position, bool frozen = false)
+        {
+            var enemy = new Enemy(State);
+            enemy.Model.Position = position;
+            enemy.Freeze = frozen ? 1u : 0u;
+            State.Enemys.Add(enemy.Id, enemy);
+            enemy.IsSpawned = true;
+            return enemy;
+        }
+
+        public string LogText { get { return State.Ui.Log.UiText.Text; } }
+        public string SplashText { get { return State.Ui.Splash.UiText.Text; } }
 
         void Call(string name, EventArgs e)
         {
@@ -62,11 +92,19 @@ namespace Game.Tests
 
         public void KeyDown(Keys key) { Call("OnKeyDown", new KeyEventArgs(key)); }
         public void KeyUp(Keys key) { Call("OnKeyUp", new KeyEventArgs(key)); }
-        public void Press(Keys key) { KeyDown(key); KeyUp(key); }
+        public void Press(Keys key) { KeyDown(key); KeyUp(key & Keys.KeyCode); }
         public void MouseMove(int x, int y) { Call("OnMouseMove", new MouseEventArgs(MouseButtons.None, 0, x, y, 0)); }
         public void MouseDown(MouseButtons b) { Call("OnMouseDown", new MouseEventArgs(b, 1, 0, 0, 0)); }
         public void MouseUp(MouseButtons b) { Call("OnMouseUp", new MouseEventArgs(b, 1, 0, 0, 0)); }
         public void Wheel(int delta) { Call("OnMouseWheel", new MouseEventArgs(MouseButtons.None, 0, 0, 0, delta)); }
+
+        /// <summary>
+        /// Reads a protected member of the game's classes.
+        /// </summary>
+        public static T Protected<T>(object owner, string name)
+        {
+            return (T)owner.GetType().GetProperty(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
+        }
 
         public void Dispose()
         {

@@ -664,10 +664,6 @@ namespace Game.GameLogic.Objects
 
 			foreach (var kvp in GameLogicState.Enemys.ToArray())
 			{
-				// Skips an enemy whose key matches this player's id.
-				if (kvp.Key.Equals(ID))
-					continue;
-
 				var enemy = kvp.Value;
 				var enemyPos2d = new Vector2(enemy.Model.Position.X, enemy.Model.Position.Z);
 
