@@ -205,7 +205,7 @@ namespace Game.Math
 
         public static Color ToColor(this Vector4 v)
         {
-            return Color.FromArgb((int)(v.R * 255), (int)(v.G * 255), (int)(v.B * 255), (int)(v.A * 255));
+            return Color.FromArgb((int)(v.A * 255), (int)(v.R * 255), (int)(v.G * 255), (int)(v.B * 255));
         }
 
         #endregion
