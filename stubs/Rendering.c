@@ -107,7 +107,7 @@ static char *utf8(const uint16_t *s)
         }
         else
         {
-            out = realloc(out, n * 3 + 2);
+            /* Two UTF-16 units, so the 6 bytes set aside for them hold these 4. */
             out[o++] = (char)(0xF0 | c >> 18);
             out[o++] = (char)(0x80 | (c >> 12 & 0x3F));
             out[o++] = (char)(0x80 | (c >> 6 & 0x3F));

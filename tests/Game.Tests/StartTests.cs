@@ -45,8 +45,7 @@ namespace Game.Tests
 
         internal static string UiTestText(GameLogic.Ui ui, string id)
         {
-            var texts = (System.Collections.IDictionary)typeof(GameLogic.Ui).GetProperty("UiTexts", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(ui);
-            foreach (System.Collections.DictionaryEntry e in texts)
+            foreach (System.Collections.DictionaryEntry e in GameRun.Protected<System.Collections.IDictionary>(ui, "UiTexts"))
                 if (e.Key.ToString() == id)
                     return ((Interface.UiText)e.Value).Text;
             return null;
