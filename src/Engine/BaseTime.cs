@@ -46,9 +46,8 @@ namespace Game.Engine
         /// </summary>
         public void UpdateAllTimers()
         {
-            // List enumeration throws InvalidOperationException if a timer callback adds or
-            // removes timers in this manager during the loop.
-            foreach (var i in this)
+            // A copy is walked, so a timer callback may add or remove timers in this manager.
+            foreach (var i in this.ToArray())
                 i.Update();
         }
 
@@ -250,7 +249,7 @@ namespace Game.Engine
         /// </summary>
         public void Start()
         {
-            if (isDisposed) return;
+            if (isDisposed || !isstopped) return;
             double v = GetTimeSystem().GetIngameTime();
             // The paused span is added to totalstoptime so that GetElapsedTime skips it.
             totalstoptime += v - stoptimestamp;
@@ -265,10 +264,9 @@ namespace Game.Engine
         /// <returns>Gibt die aktuell vergangene Zeit zurück.</returns>
         public double GetElapsedTime(double basetime)
         {
-            // While stopped, the elapsed time is measured from stoptimestamp instead of from the
-            // last firing.
+            // While stopped, the elapsed time stays as it was at the stop.
             if (isstopped)
-                return basetime - totalstoptime - stoptimestamp;
+                return stoptimestamp - totalstoptime - lastelapsedtimestamp;
             return basetime - totalstoptime - lastelapsedtimestamp;
         }
         /// <summary>
@@ -354,10 +352,13 @@ namespace Game.Engine
             if (isDisposed || isDisposing)
                 return;
             // Set before the handlers and the manager run, so re-entrant Dispose calls, including
-            // the one from DisposeTimer, return at once.
+            // the one from DisposeTimer, return at once; cleared again when a handler cancels.
             isDisposing = true;
             if (!this.OnDisposing())
+            {
+                isDisposing = false;
                 return;
+            }
             if (parentmanager != null)
                 parentmanager.DisposeTimer(this);
             isDisposing = false;

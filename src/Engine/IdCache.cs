@@ -48,14 +48,14 @@ namespace Game.Engine
             {
                 // Returning the most recently issued high id just lowers the mark instead of
                 // storing it, so the free list stays small.
-                if (id == (NextHighId - 1))
+                if (id == (NextHighId - 1) && !AvailableIds.ContainsKey(id))
                 {
                     NextHighId = id;
                 }
-                else if (!AvailableIds.ContainsKey(id))
+                else if (id < NextHighId && !AvailableIds.ContainsKey(id))
                 {
-                    // A duplicate release is ignored, so the same id is never handed out twice
-                    // from the free list.
+                    // A duplicate release, or one of an id that is not out, is ignored, so the
+                    // same id is never handed out twice.
                     AvailableIds.Add(id, null);
                 }
             }

@@ -55,6 +55,7 @@ namespace Game.Engine
         /// </summary>
         public void Start()
         {
+            if (!isstopped) return;
             double a = Game.Engine.Time.GetCurrentTime();
             // The paused span is added to totalstoptime: stopped at 10 s and started at 13 s adds
             // 3 s.

@@ -91,7 +91,7 @@ namespace Game.Engine
             a *= 1000L;
             a += (long)b.Millisecond;
             a *= 10000L;
-            a += b.Ticks;
+            a += b.Ticks % 10000L;
             return a;
         }
         /// <summary>

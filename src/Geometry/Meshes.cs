@@ -172,8 +172,9 @@ namespace Game.Geometry
         }
 		
         /// <summary>
-        /// The strips are flattened row by row into one list, and every vertex gets a zero UV and
-        /// an up normal. With segments = 1 this gives 5 * 6 = 30 points.
+        /// Each strip is unrolled row by row into a triangle list, every second triangle turned to
+        /// keep the winding, and every vertex gets a zero UV and an up normal. With segments = 1
+        /// this gives the icosahedron's 20 triangles, 60 points.
         /// </summary>
         public static Mesh CreateGeoSphere(float radius, int segments, string name)
         {
@@ -182,9 +183,11 @@ namespace Game.Geometry
 			var vertsList = new List<Vector3>();
 			for(int i=0;i<uvs.GetLength(0);i++)
 			{
-				for(int j = 0; j < uvs.GetLength(1); j++)
+				for(int j = 0; j < uvs.GetLength(1) - 2; j++)
 				{
 					vertsList.Add(uvs[i, j].Homogenize().GetXYZ());
+					vertsList.Add(uvs[i, j + 1 + j % 2].Homogenize().GetXYZ());
+					vertsList.Add(uvs[i, j + 2 - j % 2].Homogenize().GetXYZ());
 				}
 			}
 
@@ -247,21 +250,22 @@ namespace Game.Geometry
                 inds.Add((i - 1) * PointsPerRow);
                 inds.Add(i * PointsPerRow + j);
 
-                inds.Add((i) * PointsPerRow);
                 inds.Add((i - 1) * PointsPerRow);
+                inds.Add((i) * PointsPerRow);
                 inds.Add(i * PointsPerRow + j);
             }
 
+            // The top cap runs against the ring order, so it turns the same way as the bands.
             for (j = 0; j < PointsPerRow - 1; j++)
             {
-                inds.Add(j);
                 inds.Add(j + 1);
+                inds.Add(j);
                 inds.Add((PointRows - 2) * PointsPerRow);
             }
 
             // This closes the top cap fan from the last point of the first ring back to point 0.
-            inds.Add(j);
             inds.Add(0);
+            inds.Add(j);
             inds.Add((PointRows - 2) * PointsPerRow);
 
 

@@ -157,7 +157,8 @@ namespace Game.Interface
         #region IDisposable Members
 
         /// <summary>
-        /// The lock makes concurrent Dispose calls release the native sprite only once.
+        /// The lock makes concurrent Dispose calls release the native sprite only once. The resize
+        /// handler goes with it, so the window no longer holds the sprite.
         /// </summary>
         public void Dispose()
         {
@@ -166,6 +167,7 @@ namespace Game.Interface
                 if (isDisposed)
                     return;
 
+                GameEngineWindow.Instance.ClientSizeChanged -= GameWindow_ClientSizeChanged;
                 Sprite.ReleaseSprite(spriteId);
 
                 isDisposed = true;

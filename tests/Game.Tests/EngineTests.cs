@@ -106,6 +106,51 @@ namespace Game.Tests
             Assert.Equal(5ul, ids.GetNextId());
             ids.UnuseId(5);
             Assert.Equal(5ul, ids.GetNextId());
+            ids.UnuseId(5);
+            ids.UnuseId(5);
+            Assert.Equal(5ul, ids.GetNextId());
+            Assert.Equal(6ul, ids.GetNextId());
+        }
+
+        [Fact]
+        public void ATimerLeavesItsManagerDuringAnUpdateAndAfterACancelledDispose()
+        {
+            var manager = new BaseTimerManager();
+            int fired = 0;
+            manager.StartTimer((t, time, overshoot) => t.Dispose(), 0.01);
+            var kept = manager.StartTimer((t, time, overshoot) => fired++, 0.01);
+            Thread.Sleep(30);
+            manager.UpdateAllTimers();
+            Assert.Equal(1, fired);
+            Assert.Same(kept, Assert.Single(manager));
+
+            bool cancel = true;
+            kept.Disposing += d => !cancel;
+            kept.Dispose();
+            Assert.Single(manager);
+            cancel = false;
+            kept.Dispose();
+            Assert.Empty(manager);
+        }
+
+        [Fact]
+        public void WithoutTheHighResolutionCounterTheClockCountsRealTime()
+        {
+            var qpf = typeof(Time).GetField("isUsingQPF", BindingFlags.NonPublic | BindingFlags.Static);
+            object used = qpf.GetValue(null);
+            try
+            {
+                qpf.SetValue(null, false);
+                var watch = Stopwatch.StartNew();
+                long start = Time.GetCurrentTicks();
+                Thread.Sleep(100);
+                long ticks = Time.GetCurrentTicks() - start;
+                Assert.InRange(ticks / 1e4 / watch.Elapsed.TotalMilliseconds, 0.9, 1.1);
+            }
+            finally
+            {
+                qpf.SetValue(null, used);
+            }
         }
     }
 }

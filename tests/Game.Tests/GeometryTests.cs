@@ -34,17 +34,29 @@ namespace Game.Tests
             Assert.All(vertices, v => Assert.Equal(radius, v.Position.Length(), 4));
         }
 
+        // Every triangle of a shape around the origin turns the same way, seen from outside.
+        static void OneWinding(Vertex[] v)
+        {
+            Assert.Single(Enumerable.Range(0, v.Length / 3).Select(t =>
+            {
+                Vector3 a = v[3 * t].Position, b = v[3 * t + 1].Position - a, c = v[3 * t + 2].Position - a;
+                return (b.Y * c.Z - b.Z * c.Y) * a.X + (b.Z * c.X - b.X * c.Z) * a.Y + (b.X * c.Y - b.Y * c.X) * a.Z > 0;
+            }).Distinct());
+        }
+
         // J12: every builder hands the renderer a triangle list of the size its comment gives.
         [Fact]
         public void EveryBuilderHandsTheRendererItsTriangleList()
         {
             var geo = Received(Meshes.CreateGeoSphere(2.5f, 3, "geo"));
-            Assert.Equal(5 * 3 * (4 * 3 + 2), geo.Length);
+            Assert.Equal(5 * 3 * 4 * 3 * 3, geo.Length);
             AllAt(2.5f, geo);
+            OneWinding(geo);
 
             var sphere = Received(Meshes.CreateSphere("sphere", 4, 8));
             Assert.Equal(6 * 8 * (4 - 2), sphere.Length);
             AllAt(0.5f, sphere);
+            OneWinding(sphere);
             Assert.All(sphere, v => Assert.Equal(1f, v.Normal.Length(), 4));
 
             var cube = Received(Meshes.CreateCube("cube"));

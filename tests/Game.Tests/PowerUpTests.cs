@@ -59,6 +59,11 @@ namespace Game.Tests
                 Assert.Empty(game.Player.AttachedPowerUps);
                 Assert.Equal(0, HudIcons(game));
                 Assert.Equal(3f, game.Player.MovementSpeed);
+
+                // The icon's sprite is gone and no longer follows the window.
+                var matrix = sprite.WorldMatrix;
+                game.Window.ClientSize = new System.Drawing.Size(400, 300);
+                Assert.Equal(matrix, sprite.WorldMatrix);
             }
         }
 
