@@ -144,9 +144,9 @@ namespace Game.GameLogic
                 LL.Update(time, timeElapsed);
                 LR.Update(time, timeElapsed);
                 // Objects are only held in leaves, so this counts what the direct children hold
-                // now.
+                // now; a child that has split holds none itself and keeps this node split.
                 int childAttachedObjects = UR.AttachedObjects.Count + UL.AttachedObjects.Count + LL.AttachedObjects.Count + LR.AttachedObjects.Count;
-                if (childAttachedObjects <= maxAttachedObjects)
+                if (childAttachedObjects <= maxAttachedObjects && UR.Count + UL.Count + LL.Count + LR.Count == 4)
                     Merge(time);
                 return;
             }

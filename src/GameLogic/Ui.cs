@@ -638,6 +638,8 @@ namespace Game.GameLogic
             get { return _WeaponPrimary; }
             set
             {
+                _WeaponPrimary = value;
+
                 if (this.UiSprites != null && this.UiSprites.ContainsKey(UiSpriteId.WeaponPrimary))
                 {
                     if(value != null)
@@ -645,8 +647,6 @@ namespace Game.GameLogic
 
                     UpdateWeaponColors();
                 }
-
-                _WeaponPrimary = value;
             }
         }
         public Weapon _WeaponSecondary;
@@ -655,6 +655,8 @@ namespace Game.GameLogic
             get { return _WeaponSecondary; }
             set
             {
+                _WeaponSecondary = value;
+
                 if (this.UiSprites != null && this.UiSprites.ContainsKey(UiSpriteId.WeaponSecondary))
                 {
                     if(value != null)
@@ -662,8 +664,6 @@ namespace Game.GameLogic
 
                     UpdateWeaponColors();
                 }
-
-                _WeaponSecondary = value;
             }
         }
 

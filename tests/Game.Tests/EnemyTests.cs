@@ -85,6 +85,21 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ALeafThatSplitsKeepsItsParentSplit()
+        {
+            using (var game = new GameRun())
+            {
+                for (int x = 0; x < 6; x++)
+                    for (int z = 0; z < 5; z++)
+                        game.AddEnemy(new Vector3(2 + 1.2f * x, 0, 2 + 1.2f * z), frozen: true);
+                game.Run(1.5);
+                Assert.Equal(7, game.State.Quadtree.Count);
+                game.Run(1.5);
+                Assert.Equal(7, game.State.Quadtree.Count);
+            }
+        }
+
+        [Fact]
         public void OfTwoTouchingEnemiesOnlyOneStops()
         {
             using (var game = new GameRun())

@@ -1,3 +1,6 @@
+using System;
+using System.Collections;
+using System.Reflection;
 using System.Windows.Forms;
 using Game.GameLogic.Objects;
 using Game.Interface;
@@ -113,7 +116,26 @@ namespace Game.Tests
                 Assert.Equal(Player.WeaponSlot.Secondary, game.State.Ui.ActiveWeaponSlot);
                 game.Press(Keys.D1);
                 Assert.Equal(Player.WeaponSlot.Primary, game.State.Ui.ActiveWeaponSlot);
+
+                // An emptied slot shows as empty, a filled active one as filled.
+                var pistol = game.Player.WeaponPrimary;
+                game.Player.WeaponPrimary = null;
+                Assert.Equal(0.3f, HudAlpha(game, "WeaponPrimary"));
+                game.Player.WeaponPrimary = pistol;
+                Assert.Equal(0.7f, HudAlpha(game, "WeaponPrimary"));
+                game.Press(Keys.D2);
+                var rifle = game.Player.WeaponSecondary;
+                game.Player.WeaponSecondary = null;
+                Assert.Equal(0.3f, HudAlpha(game, "WeaponSecondary"));
+                game.Player.WeaponSecondary = rifle;
+                Assert.Equal(0.7f, HudAlpha(game, "WeaponSecondary"));
             }
+        }
+
+        static float HudAlpha(GameRun game, string sprite)
+        {
+            var id = Enum.Parse(typeof(GameLogic.Ui).GetNestedType("UiSpriteId", BindingFlags.NonPublic), sprite);
+            return ((Sprite)GameRun.Protected<IDictionary>(game.State.Ui, "UiSprites")[id]).Color.A;
         }
     }
 }

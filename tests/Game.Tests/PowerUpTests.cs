@@ -146,6 +146,7 @@ namespace Game.Tests
                 Assert.Equal(playerModelSpeed / 2, game.Player.Model.Speed);
                 Assert.Equal(enemySpeed / 1.5f, enemy.MaxSpeed, 4);
 
+                var attachments = game.Player.AttachedPowerUps.Values.ToArray();
                 var z = enemy.Position.Z;
                 game.Run(1);
                 Assert.Equal(z, enemy.Position.Z);
@@ -164,6 +165,7 @@ namespace Game.Tests
 
                 game.Run(15.1);
                 Assert.Empty(game.Player.AttachedPowerUps);
+                Assert.All(attachments, a => Assert.True((bool)a.GetType().GetProperty("IsDisposed").GetValue(a)));
                 Assert.Equal(0, HudIcons(game));
                 Assert.Equal(0, game.Player.PointMultiplicatorPowerUp);
                 Assert.False(game.Player.IsInvincible || game.Player.IsInFlames || game.State.IsBulletTime);
@@ -180,9 +182,11 @@ namespace Game.Tests
                 float speed = enemy.MaxSpeed;
                 PickUp(game, new Freeze());
                 PickUp(game, new Slowdown());
+                var late = game.AddEnemy(new Vector3(0, 0, -40));
                 game.Run(12.1);
                 Assert.False(enemy.IsFrozen);
                 Assert.Equal(speed, enemy.MaxSpeed, 4);
+                Assert.False(late.IsSlowedDown);
             }
         }
 

@@ -18,6 +18,11 @@ namespace Game.Tests
                 Assert.Equal(10, game.Player.Points);
                 game.Frame(0.1);
                 Assert.Equal(1, game.Player.PointMultiplicator);
+                // A single kill just after the multiplier's drop is no pair.
+                game.Frame(1);
+                game.AddEnemy(Vector3.UnitX * 5).Die(game.Now, pistol);
+                game.Frame(0.1);
+                Assert.Equal(1, game.Player.PointMultiplicator);
 
                 for (int pair = 0; pair < 5; pair++)
                 {

@@ -395,6 +395,7 @@ namespace Game.GameLogic.Objects
 		/// </summary>
 		private double _LastEnemyDieTime = -1;		// negative value -> "no enemy"
 		private double _EnemyDieTime = 0;
+		private double _MultiplicatorDropTime = 0;
 		public double EnemyDieTime
 		{
 			get
@@ -562,6 +563,7 @@ namespace Game.GameLogic.Objects
 			}
 			catch { }
 
+			Keyboard.KeyStateChanged -= Keyboard_KeyStateChanged;
 			if(Model != null)
 			{
 				Model.PositionChanged -= OnPositionChanged;
@@ -645,12 +647,12 @@ namespace Game.GameLogic.Objects
 				_LastEnemyDieTime = 0;
 			}
 
-			// With no kill for 0.7 s the multiplier drops by one, down to 1. Setting _EnemyDieTime
-			// to now restarts that 0.7 s.
-			if (time - _EnemyDieTime > 0.7)
+			// With no kill for 0.7 s the multiplier drops by one, down to 1. Setting
+			// _MultiplicatorDropTime to now restarts that 0.7 s without counting as a kill.
+			if (time - System.Math.Max(_EnemyDieTime, _MultiplicatorDropTime) > 0.7)
 			{
 				PointMultiplicator = System.Math.Max(1, PointMultiplicator - 1);
-				_EnemyDieTime = time;
+				_MultiplicatorDropTime = time;
 			}
 
 			// WASD input is turned by the camera's Y rotation, so W moves away from the viewer.

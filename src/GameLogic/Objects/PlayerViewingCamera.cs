@@ -94,12 +94,13 @@ namespace Game.GameLogic.Objects
             }
             set
             {
-                // Setting the same value again leaves OffsetChanged untouched, so no rebuild is
+                // Setting the same value again leaves the flags untouched, so no rebuild is
                 // triggered.
                 if (Offset != value)
                 {
                     _Offset = value;
                     OffsetChanged = true;
+                    HasChanged = true;
                 }
             }
         }

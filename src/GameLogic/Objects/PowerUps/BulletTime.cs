@@ -48,6 +48,7 @@ namespace Game.GameLogic.Objects.PowerUps
 
                 AttachedPowerUp.IdCache.UnuseId(Id);
                 Id = default(ulong);
+                IsDisposed = true;
             }
 
             public void Update(double time, double dtime)

@@ -74,6 +74,7 @@ namespace Game.GameLogic.Objects.PowerUps
 					return;
 				AttachedPowerUp.IdCache.UnuseId(this.Id);
 				this.Id = 0;
+				this.IsDisposed = true;
             }
 
             public void Update(double time, double dtime)
@@ -101,9 +102,8 @@ namespace Game.GameLogic.Objects.PowerUps
             {
 				if(this.IsDisposed)
 					return;
-				// The query is lazy, so enumerating it again in OnDetached reads the enemies alive
-				// at that time, not the ones frozen here.
-				this.FrozenEnemies = this.Player.GameLogicState.Enemys.Select(e => { return e.Value; });
+				// Taken as a copy, so OnDetached thaws the enemies frozen here, not those alive then.
+				this.FrozenEnemies = this.Player.GameLogicState.Enemys.Select(e => { return e.Value; }).ToArray();
 				// Increments rather than sets, so it stacks with other freezes.
 				FrozenEnemies.ForEach((Enemy a) => { a.Freeze++; });
             }
@@ -114,8 +114,7 @@ namespace Game.GameLogic.Objects.PowerUps
 					return;
 				if (this.FrozenEnemies != null)
 				{
-                    // Decrement never goes below zero, so enemies that were never frozen by this
-                    // attachment stay at zero.
+                    // Decrement never goes below zero.
                     FrozenEnemies.ForEach((Enemy a) => { a.Freeze = (a.Freeze == 0 ? 0 : a.Freeze - 1); });
 				}
                 this.Dispose();

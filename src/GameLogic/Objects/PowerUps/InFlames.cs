@@ -63,6 +63,7 @@ namespace Game.GameLogic.Objects.PowerUps
 
                 AttachedPowerUp.IdCache.UnuseId(Id);
                 Id = 0;
+                IsDisposed = true;
             }
             
             public void Update(double time, double dtime)

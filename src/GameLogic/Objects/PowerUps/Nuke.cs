@@ -93,7 +93,8 @@ namespace Game.GameLogic.Objects.PowerUps
 
             private void Commit()
             {
-                if (IsDisposed)
+                // The clock read here can pass the 4 seconds before Update, on frame time, disposes.
+                if (IsDisposed || Engine.Time.GetCurrentTime() - StartTime >= 4)
                     return;
                 // The fade factor is 1 - elapsed/4, from 1 at start to 0 at 4 seconds. At 2
                 // seconds with range 10, diffuse is half yellow and Attenuation0 = 0.05/(10*0.5) =

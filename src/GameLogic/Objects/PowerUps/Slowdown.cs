@@ -48,6 +48,7 @@ namespace Game.GameLogic.Objects.PowerUps
                 
                 AttachedPowerUp.IdCache.UnuseId(Id);
                 Id = default(ulong);
+                IsDisposed = true;
             }
             public void Update(double time, double dtime)
             {
@@ -80,8 +81,10 @@ namespace Game.GameLogic.Objects.PowerUps
                 
                 GameLogic.State.Enemys.ForEach(e =>
                 {
-                    // Only enemies present now are touched, so an enemy spawned after attach gets
-                    // its counter lowered without having been slowed.
+                    // Only slowed enemies are touched, so one spawned after attach keeps its
+                    // counter at zero.
+                    if (!e.Value.IsSlowedDown)
+                        return;
                     e.Value.SlowDown--;
 
                     if (!e.Value.IsSlowedDown)
