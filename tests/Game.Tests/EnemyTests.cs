@@ -10,7 +10,7 @@ namespace Game.Tests
 {
     public class EnemyTests
     {
-        // J7: enemies chase, redden and slow as they lose health, and touching them drains health.
+        // Enemies chase, redden and slow as they lose health, and touching them drains health.
         [Fact]
         public void EnemiesChaseTheirContactDrainsHealthAndResetsTheMultiplier()
         {

@@ -9,7 +9,7 @@ namespace Game.Tests
 {
     public class EngineTests
     {
-        // J11: the clocks count seconds from the counter, and a timer fires per interval of game time.
+        // The clocks count seconds from the counter, and a timer fires per interval of game time.
         [Fact]
         public void ClocksCountSecondsAndATimerFiresOncePerIntervalWithItsOvershoot()
         {

@@ -44,7 +44,7 @@ namespace Game.Tests
             }).Distinct());
         }
 
-        // J12: every builder hands the renderer a triangle list of the size its comment gives.
+        // Every builder hands the renderer a triangle list of the size its comment gives.
         [Fact]
         public void EveryBuilderHandsTheRendererItsTriangleList()
         {

@@ -6,7 +6,7 @@ namespace Game.Tests
 {
     public class KeyTests
     {
-        // J10: each function key writes its log line and sets its render flag.
+        // Each function key writes its log line and sets its render flag.
         [Fact]
         public void FunctionKeysLogAndToggleTheirRenderModes()
         {

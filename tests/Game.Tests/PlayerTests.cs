@@ -11,7 +11,7 @@ namespace Game.Tests
 {
     public class PlayerTests
     {
-        // J3: WASD moves 3 units a second relative to the camera, and the camera follows.
+        // WASD moves 3 units a second relative to the camera, and the camera follows.
         [Fact]
         public void KeysMoveThePlayerAwayFromTheCameraAndTheCameraFollows()
         {
@@ -53,7 +53,7 @@ namespace Game.Tests
             }
         }
 
-        // J4: a right drag turns and tilts the camera, the wheel with the right button held zooms.
+        // A right drag turns and tilts the camera, the wheel with the right button held zooms.
         [Fact]
         public void RightDragTurnsAndTiltsAndTheWheelZooms()
         {
@@ -99,7 +99,7 @@ namespace Game.Tests
             }
         }
 
-        // J6: 1, 2 and Q switch the weapon slot, and the HUD follows.
+        // 1, 2 and Q switch the weapon slot, and the HUD follows.
         [Fact]
         public void KeysSwitchTheWeaponSlot()
         {

@@ -31,7 +31,7 @@ namespace Game.Tests
             return GameRun.Protected<ICollection>(game.State.Ui.PowerUpSprites, "UiSprites").Count;
         }
 
-        // J9: a pickup shows its name, an attached one sits on the HUD, blinks and ends.
+        // A pickup shows its name, an attached one sits on the HUD, blinks and ends.
         [Fact]
         public void APickedUpPowerUpShowsItsNameActsOnTheHudAndEnds()
         {

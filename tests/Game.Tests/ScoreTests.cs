@@ -5,7 +5,7 @@ namespace Game.Tests
 {
     public class ScoreTests
     {
-        // J8: kills score 10 x the multipliers, quick pairs raise the multiplier, a pause lowers it.
+        // Kills score 10 x the multipliers, quick pairs raise the multiplier, a pause lowers it.
         [Fact]
         public void KillsScoreByTheMultiplierWhichRisesOnQuickKillsAndFallsOnPauses()
         {

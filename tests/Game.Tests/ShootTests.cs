@@ -9,7 +9,7 @@ namespace Game.Tests
 {
     public class ShootTests
     {
-        // J5: the left button fires toward the point under the mouse; bullets kill and end.
+        // The left button fires toward the point under the mouse; bullets kill and end.
         [Fact]
         public void TheLeftButtonShootsTowardTheMouseUntilTheEnemyDies()
         {

@@ -9,7 +9,7 @@ namespace Game.Tests
 {
     public class StartTests
     {
-        // J1: Main opens the window, runs frames, builds the first game and ends on Esc.
+        // Main opens the window, runs frames, builds the first game and ends on Esc.
         [Fact]
         public void MainBuildsTheFirstGameAndEndsOnEscape()
         {

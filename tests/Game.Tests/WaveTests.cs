@@ -6,7 +6,7 @@ namespace Game.Tests
 {
     public class WaveTests
     {
-        // J2: countdown, locked weapons, the wave in rings, the cleared wave and the bonus.
+        // Countdown, locked weapons, the wave in rings, the cleared wave and the bonus.
         [Fact]
         public void WavesCountDownSpawnRingsAndPayTheBonus()
         {
