@@ -174,9 +174,9 @@ namespace Game.Engine
 
                 case Keys.F5:
                     RenderModeMipMappingQuality++;
-                    // Cycles Off, NearestNeighbour, Linear and back to Off: from Linear (2) the
-                    // increment gives 3, and 3 % 3 is 0, so Max is never sent.
-                    RenderModeMipMappingQuality = (MipMappingQuality)((int)RenderModeMipMappingQuality % 3);
+                    // Cycles Off, NearestNeighbour, Linear and back to Off: from Linear the
+                    // increment gives Max, and Max % Max is 0, so Max is never sent.
+                    RenderModeMipMappingQuality = (MipMappingQuality)((int)RenderModeMipMappingQuality % (int)MipMappingQuality.Max);
                     SetRenderModeMipMappingQuality((int)RenderModeMipMappingQuality);
                     Log(string.Format("Changed rendermode:  [Mip Mapping-quality]={0}", 
                         RenderModeMipMappingQuality.ToString().Replace('_', ' ')));
@@ -239,8 +239,7 @@ namespace Game.Engine
 
         protected override void OnMouseMove(MouseEventArgs e)
         {
-            Point pt = e.Location;
-            Mouse.OnMouseMove(new Vector2(pt.X, e.Location.Y));
+            Mouse.OnMouseMove(new Vector2(e.Location.X, e.Location.Y));
             base.OnMouseMove(e);
         }
 

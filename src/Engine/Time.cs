@@ -70,29 +70,29 @@ namespace Game.Engine
         /// <returns>Gibt die Anzahl der Takts zurück.</returns>
         public static long GetCurrentTicks()
         {
-            long a = 0L;
+            long ticks = 0L;
             if (isUsingQPF)
             {
-                COM.QueryPerformanceCounter(ref a);
-                return a;
+                COM.QueryPerformanceCounter(ref ticks);
+                return ticks;
             }
             // Without the performance counter, a count is built from the current local date and
             // time.
-            DateTime b = DateTime.Now;
-            a = (long)b.Year;
-            a *= 365L;
-            a += (long)b.DayOfYear;
-            a *= 24L;
-            a += (long)b.Hour;
-            a *= 60L;
-            a += (long)b.Minute;
-            a *= 60L;
-            a += (long)b.Second;
-            a *= 1000L;
-            a += (long)b.Millisecond;
-            a *= 10000L;
-            a += b.Ticks % 10000L;
-            return a;
+            DateTime now = DateTime.Now;
+            ticks = now.Year;
+            ticks *= 365L;
+            ticks += now.DayOfYear;
+            ticks *= 24L;
+            ticks += now.Hour;
+            ticks *= 60L;
+            ticks += now.Minute;
+            ticks *= 60L;
+            ticks += now.Second;
+            ticks *= 1000L;
+            ticks += now.Millisecond;
+            ticks *= 10000L;
+            ticks += now.Ticks % 10000L;
+            return ticks;
         }
         /// <summary>
         /// Ruft die absolute Laufzeit der Uhr ab.
@@ -105,7 +105,7 @@ namespace Game.Engine
             {
                 return timestopped;
             }
-            return ((double)GetCurrentTicks() / dticksPerSecond);
+            return GetCurrentTicks() / dticksPerSecond;
         }
     }
 }
