@@ -215,10 +215,10 @@ namespace Game.Geometry
                 {
                     // y steps from 1 to -1, so rows 0 and PointRows - 1 land on the poles. Those
                     // rows are skipped and replaced by single pole points.
-                    y = 1.0f - (float)i / (float)(PointRows - 1) * 2.0f;
+                    y = 1.0f - (float)i / (PointRows - 1) * 2.0f;
                     r = (float)System.Math.Sin(System.Math.Acos(y));
-                    x = r * (float)(System.Math.Sin(((float)j / (float)(PointsPerRow)) * (float)System.Math.PI * 2));
-                    z = r * (float)(System.Math.Cos(((float)j / (float)(PointsPerRow)) * (float)System.Math.PI * 2));
+                    x = r * (float)(System.Math.Sin(((float)j / PointsPerRow) * (float)System.Math.PI * 2));
+                    z = r * (float)(System.Math.Cos(((float)j / PointsPerRow) * (float)System.Math.PI * 2));
 
                     Vertices[(i - 1) * PointsPerRow + j] = new Vector3(x, y, z);
                 }

@@ -62,19 +62,17 @@ namespace Game.Interface
 		/// </summary>
 		public static Mesh LoadFromVertices(Vector3[] position, Vector2[] texture, Vector3[] normals, string name)
 		{
-			Vertex[] _v = Enumerable.Range(0, position.Length).Select(i => new Vertex
+			Vertex[] vertices = Enumerable.Range(0, position.Length).Select(i => new Vertex
 			{
 				pos = position[i], normal = normals == null ? position[i].Normalize() : normals[i], tex = texture == null ? Vector2.Zero : texture[i]
 			}).ToArray();
 
-			Mesh mesh = new Mesh(LoadMeshFromVertices(_v, _v.Length, name));
-			return mesh;
+			return new Mesh(LoadMeshFromVertices(vertices, vertices.Length, name));
 		}
 
 		public static Mesh LoadFromFile(string path)
 		{
-			Mesh mesh = new Mesh(LoadMeshFromFile(path));
-			return mesh;
+			return new Mesh(LoadMeshFromFile(path));
 		}
 
 		public int Id { get { return meshId; } }

@@ -24,8 +24,7 @@ namespace Game.Interface
             var planeup = Vector3.UnitY;
             Vector3 outp = Vector3.Zero;
             var mouse = Input.Mouse.State.Location;
-            var result = Interface.MousePick(ref mouse, ref planepos, ref planeup, ref outp);
-            if (!result)
+            if (!Interface.MousePick(ref mouse, ref planepos, ref planeup, ref outp))
                 return null;
             return outp;
         }

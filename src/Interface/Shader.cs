@@ -26,8 +26,7 @@ namespace Game.Interface
         public static Shader Load(string path)
         {
             // The renderer returns an id; no check is made on it here.
-            int id = LoadShader(path);
-            return new Shader(id);
+            return new Shader(LoadShader(path));
         }
         /// <summary>
         /// Gets the shaders internal id.

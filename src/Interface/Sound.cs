@@ -74,8 +74,7 @@ namespace Game.Interface
         {
             // The id returned by the engine is wrapped without a check, so a failed load still
             // yields a Sound.
-            int id = CreateEngineSoundFromFile(path);
-            return new Sound(id);
+            return new Sound(CreateEngineSoundFromFile(path));
         }
 
         /// <summary>

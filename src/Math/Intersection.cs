@@ -49,7 +49,7 @@ namespace Game.Math
 			var u = ((_a.X - _b1.X) * (_b2.X - _b1.X) + (_a.Y - _b1.Y) * (_b2.Y - _b1.Y)) / (float)System.Math.Pow((_b2 - _b1).Length(), 2);
 			// Clamping u to [0, 1] keeps the nearest point on the segment instead of the infinite
 			// line.
-			u = (float)System.Math.Max(System.Math.Min(1, u), 0);
+			u = System.Math.Max(System.Math.Min(1, u), 0);
 
 			var pNearest = new Vector2(
 				_b1.X + u * (_b2.X - _b1.X),
