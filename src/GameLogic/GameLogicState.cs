@@ -322,7 +322,7 @@ namespace Game.GameLogic
                         // The first Wave enemies spawned, counted across all rings, drop a
                         // power-up.
                         var criticalenem = Wave;
-                        var counter2 = 0;
+                        var spawned = 0;
 
                         for (int tier = 0; tier < tiers; tier++)
                         {
@@ -332,7 +332,7 @@ namespace Game.GameLogic
                             for (int i = 0; i < enemies; i++)
                             {
                                 var enem = new Enemy(this);
-                                if (counter2++ < criticalenem)
+                                if (spawned++ < criticalenem)
                                     enem.SpawnPowerUp = true;
                                 // Enemies are spread at equal angles around the player at a
                                 // distance from 10 up to 10 + 2*minrange, for example 10 to 30 on

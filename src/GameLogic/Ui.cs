@@ -121,18 +121,18 @@ namespace Game.GameLogic
 
             GameEngineWindow_ClientSizeChanged = (s, e) =>
                 {
-                    var s2 = GameEngineWindow.Instance.ClientSize;
+                    var clientSize = GameEngineWindow.Instance.ClientSize;
 
                     UpdateHealth();
                     UpdateEnergy();
 
                     // The help area is the lower half minus margins. For example, height 1080
                     // gives y = 590 and height 540 - 50 - 40 = 450.
-                    UiTexts[UiTextId.Help].Rectangle = new System.Drawing.Rectangle(20, s2.Height / 2 + 50, s2.Width - 40, s2.Height / 2 - 50 - 40);
+                    UiTexts[UiTextId.Help].Rectangle = new System.Drawing.Rectangle(20, clientSize.Height / 2 + 50, clientSize.Width - 40, clientSize.Height / 2 - 50 - 40);
                     // Points and the multiplier are right-aligned with zero height, stacked 50 px
                     // and 70 px above the bottom.
-                    UiTexts[UiTextId.Points].Rectangle = new System.Drawing.Rectangle(20, s2.Height - 50, s2.Width - 40, 0);
-                    UiTexts[UiTextId.Multiplicator].Rectangle = new System.Drawing.Rectangle(20, s2.Height - 70, s2.Width - 40, 0);
+                    UiTexts[UiTextId.Points].Rectangle = new System.Drawing.Rectangle(20, clientSize.Height - 50, clientSize.Width - 40, 0);
+                    UiTexts[UiTextId.Multiplicator].Rectangle = new System.Drawing.Rectangle(20, clientSize.Height - 70, clientSize.Width - 40, 0);
                 };
 
             // The handler runs once immediately so every rectangle has a size before the first
@@ -308,8 +308,7 @@ namespace Game.GameLogic
                 if(Updated)
                 {
                     string s = string.Empty;
-                    var _s = Texts.Values.OrderBy(t => t.StartedAt);
-                    foreach(var t in _s)
+                    foreach(var t in Texts.Values.OrderBy(t => t.StartedAt))
                     {
                         // Each entry is prefixed with a newline, so the log text starts with an
                         // empty line and entries appear oldest first.
@@ -479,7 +478,7 @@ namespace Game.GameLogic
                     UiText.Rectangle = new System.Drawing.Rectangle(Point.Empty, GameEngineWindow.Instance.ClientSize);
                     // The font is scaled from 150 at a client width of 1920. For example, width
                     // 1280 gives (int)100.
-                    UiText.Font = new UiText.FontHolder("Tempus Sans ITC", (int)(150.0 * (float)GameEngineWindow.Instance.ClientSize.Width/1920.0), true);
+                    UiText.Font = new UiText.FontHolder("Tempus Sans ITC", (int)(150.0 * GameEngineWindow.Instance.ClientSize.Width/1920.0), true);
                 };
 
                 GameEngineWindow_ClientSizeChanged(null, new EventArgs());

@@ -124,8 +124,7 @@ namespace Game.GameLogic.Objects
 					normals[((x + y * (width - 1)) * 2 + 1) * 3 + 2] = new Vector3(0, 1, 0);
 				}
 
-			Mesh mesh = Mesh.LoadFromVertices(pos, tex, normals, name);
-			return mesh;
+			return Mesh.LoadFromVertices(pos, tex, normals, name);
 		}
 
 		public Model Model { get; private set; }

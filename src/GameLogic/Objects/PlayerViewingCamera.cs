@@ -60,22 +60,20 @@ namespace Game.GameLogic.Objects
         /// </summary>
         private static void Mouse_MouseMove(Vector2 location, Vector2 locationDelta)
         {
-            Mouse.MouseButtonState state = Mouse.State;
-            if (state.Right)
+            if (Mouse.State.Right)
             {
                 // Horizontal drag turns the camera by 0.01 per pixel; for example 100 px gives a
                 // turn of 1.0.
-                Rotation += Vector2.UnitY * 0.01f * (float)locationDelta.X;
+                Rotation += Vector2.UnitY * 0.01f * locationDelta.X;
                 // Vertical drag changes the tilt by 0.01 per pixel, held within 0.1 to 1; 50 px up
                 // from 0.5 gives 1.0.
-                Rotation = new Vector2(System.Math.Min(1f, System.Math.Max(0.1f, Rotation.X - (0.01f * (float)locationDelta.Y))), Rotation.Y);
+                Rotation = new Vector2(System.Math.Min(1f, System.Math.Max(0.1f, Rotation.X - (0.01f * locationDelta.Y))), Rotation.Y);
             }
         }
 
         private static void Mouse_MouseWheel(float delta)
         {
-            Mouse.MouseButtonState state = Mouse.State;
-            if (state.Right)
+            if (Mouse.State.Right)
             {
                 // Turning the wheel forward moves the camera closer. A delta of 3 from 20 gives
                 // 17, always held within 5 to 30.

@@ -132,7 +132,7 @@ namespace Game.GameLogic.Objects.PowerUps
             get { return _Style; }
         }
 
-        #region IPowerUpKindIndependentKind Members
+        #region IPowerUpKind Members
         public void Collision(PowerUp src, Player player, GameLogicState gl)
         {
             player.AttachPowerUp(new Attachment(player, this));

@@ -176,7 +176,7 @@ namespace Game.GameLogic.Objects.PowerUps
         }
 
 
-        #region IPowerUpKindIndependentKind Members
+        #region IPowerUpKind Members
 
         /// <summary>
         /// The enemy collection is copied first because Die may remove enemies from it during

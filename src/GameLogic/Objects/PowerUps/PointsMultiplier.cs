@@ -42,8 +42,8 @@ namespace Game.GameLogic.Objects.PowerUps
             }
 
             /// <summary>
-            /// The id is returned and reset to 0, but IsDisposed stays false, so the attached and
-            /// detached handlers keep running after this.
+            /// The id is returned and reset to 0, and IsDisposed is set, so the attached and
+            /// detached handlers do nothing after this.
             /// </summary>
             public void Dispose()
             {
@@ -152,7 +152,7 @@ namespace Game.GameLogic.Objects.PowerUps
             get { return _Style; }
         }
 
-        #region IPowerUpKindIndependentKind Members
+        #region IPowerUpKind Members
 
         public void Collision(PowerUp src, Player player, GameLogicState gl)
         {
